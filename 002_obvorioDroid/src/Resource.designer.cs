@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace obvorio.Droid
+{
+	/// <summary>
+	/// Bütün kaynakların bulunduğu sınıf
+	/// </summary>
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
+	public partial class Resource
+	{
+		static Resource()
+		{
+			Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591
