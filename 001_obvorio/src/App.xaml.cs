@@ -13,7 +13,7 @@ namespace obvorio
 {
     public partial class App : Application
     {
-        public static readonly string appURL = "https://panel.example";
+        public static readonly string appURL = Environment.GetEnvironmentVariable("APP_URL") ?? "https://panel.example";
 
         public static bool sw_TokenSynchronized = false;
 
