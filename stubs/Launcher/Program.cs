@@ -36,10 +36,7 @@ namespace Launcher
             });
         }
 
-        /// <summary>
-        /// Takes one action of the phone's user. While an alert is up, a line with the text of one
-        /// of its buttons answers it.
-        /// </summary>
+        // While an alert is up, a line with the text of one of its buttons answers it.
         public static Task Act(string line)
         {
             return Handset.Run(() =>
@@ -82,9 +79,7 @@ namespace Launcher
             });
         }
 
-        /// <summary>
-        /// Presses the button with that text where the user can see and touch it.
-        /// </summary>
+        // Presses the button with that text where the user can see and touch it.
         static void Press(string text)
         {
             Button button = ((IElementController)Xamarin.Forms.Application.Current.MainPage).Descendants().OfType<Button>()

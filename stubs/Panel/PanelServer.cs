@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Panel
@@ -19,6 +20,17 @@ namespace Panel
         /// The sessions that the panel started, each with the push token synchronized for it.
         /// </summary>
         public readonly ConcurrentDictionary<string, string> Sessions = new ConcurrentDictionary<string, string>();
+
+        /// <summary>
+        /// Listens at the address of the first argument, with the white list file of the second.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            string prefix = args.Length > 0 ? args[0] : "http://127.0.0.1:5080/";
+            new PanelServer(prefix, args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "whitelist.json")).Start();
+            Console.WriteLine("panel: listening at " + prefix);
+            Thread.Sleep(Timeout.Infinite);
+        }
 
         public PanelServer(string prefix, string white_list_file)
         {

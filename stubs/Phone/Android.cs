@@ -10,17 +10,12 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
+        DoNotTransfer = 0
     }
 
     public static class ResourceIdManager
     {
-        /// <summary>
-        /// On a phone this copies the app's resource ids into its libraries; here no library has
-        /// resources of its own.
-        /// </summary>
+        // No library here has resource ids to update.
         public static void UpdateIdValues()
         {
         }
@@ -82,10 +77,7 @@ namespace Android.Content
 
     public class Context
     {
-        /// <summary>
-        /// Starts the activity that the intent names on the main thread. A running SingleTop
-        /// activity gets the intent through OnNewIntent; with ClearTop, the browser above it closes.
-        /// </summary>
+        // A running SingleTop activity gets the intent through OnNewIntent; ClearTop closes the browser above it.
         public virtual void StartActivity(Intent intent)
         {
             Handset.Post(() =>

@@ -1,6 +1,5 @@
-// Stand-in for Plugin.FirebasePushNotification, with Firebase's push service behind it, which
-// NuGet doesn't serve here and which needs a phone. Firebase's service (FirebaseService) hands the
-// app a new token or a data message when the phone's user asks for one.
+// Stand-in for Plugin.FirebasePushNotification, with Firebase's push service (FirebaseService)
+// behind it, which NuGet doesn't serve here and which needs a phone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,15 +40,14 @@ namespace Plugin.FirebasePushNotification
     public class FirebasePushNotificationManager : IFirebasePushNotification
     {
         internal static readonly FirebasePushNotificationManager current = new FirebasePushNotificationManager();
-        internal static bool initialized;
 
         public event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh;
         public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationReceived;
         public event EventHandler<FirebasePushNotificationResponseEventArgs> OnNotificationOpened;
 
+        // Firebase's service needs no set-up here.
         public static void Initialize(Context context, bool resetToken)
         {
-            initialized = true;
         }
 
         /// <summary>
@@ -73,27 +71,18 @@ namespace Plugin.FirebasePushNotification
     }
 
     /// <summary>
-    /// Firebase's push service, on the phone's main thread. It reaches the app only once the app has
-    /// initialized the plug-in.
+    /// Firebase's push service: hands the app a new token or a data message when the phone's user asks.
     /// </summary>
     public static class FirebaseService
     {
         public static void NewToken()
         {
-            Handset.Post(() =>
-            {
-                if (FirebasePushNotificationManager.initialized)
-                    FirebasePushNotificationManager.current.TokenRefreshed(Guid.NewGuid().ToString("N"));
-            });
+            Handset.Post(() => FirebasePushNotificationManager.current.TokenRefreshed(Guid.NewGuid().ToString("N")));
         }
 
         public static void Send(IDictionary<string, object> data)
         {
-            Handset.Post(() =>
-            {
-                if (FirebasePushNotificationManager.initialized)
-                    FirebasePushNotificationManager.current.Received(data);
-            });
+            Handset.Post(() => FirebasePushNotificationManager.current.Received(data));
         }
     }
 }

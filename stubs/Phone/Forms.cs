@@ -105,8 +105,7 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             Page page = application.MainPage;
             ((IVisualElementController)page).IsPlatformEnabled = true;
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (sender, alert) =>
-                Handset.Ask(alert.Title, alert.Message, new[] { alert.Accept, alert.Cancel }, button => alert.SetResult(button == alert.Accept)));
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (sender, alert) => Handset.Ask(alert));
             foreach (WebView web in ((IElementController)page).Descendants().OfType<WebView>())
                 WebView = new WebViewRenderer(web);
         }
@@ -118,10 +117,8 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    /// <summary>
-    /// Loads a WebView for real: each navigation raises Navigating, fetches the URL over HTTP unless
-    /// it was cancelled, and raises Navigated with the final URL and its result.
-    /// </summary>
+    // Each navigation raises Navigating, fetches the URL over HTTP unless it was cancelled, and
+    // raises Navigated with the final URL and its result.
     public class WebViewRenderer
     {
         static readonly HttpClient http = new HttpClient();
@@ -146,9 +143,7 @@ namespace Xamarin.Forms.Platform.Android
             };
         }
 
-        /// <summary>
-        /// Navigates as a link that the user taps does.
-        /// </summary>
+        // Navigates as a link that the user taps does.
         public async void Navigate(string url)
         {
             var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, element.Source, url);

@@ -4,9 +4,10 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+
+using Xamarin.Forms.Internals;
 
 namespace Phone
 {
@@ -21,8 +22,7 @@ namespace Phone
         public static Android.App.Activity Foreground;
         public static event Action<string> Shown;
 
-        static string[] alert_buttons;
-        static Action<string> alert_answered;
+        static AlertArguments alert;
 
         static Handset()
         {
@@ -31,17 +31,12 @@ namespace Phone
 
         public static bool IsMainThread => Thread.CurrentThread == main_thread;
 
-        /// <summary>
-        /// Queues work for the main thread, as Android's main looper does.
-        /// </summary>
+        // Queues work for the main thread, as Android's main looper does.
         public static void Post(Action action)
         {
             queue.Add(action);
         }
 
-        /// <summary>
-        /// Runs work on the main thread and ends when it has run.
-        /// </summary>
         public static Task<T> Run<T>(Func<T> work)
         {
             var done = new TaskCompletionSource<T>();
@@ -76,9 +71,6 @@ namespace Phone
             }
         }
 
-        /// <summary>
-        /// What the phone shows to its user.
-        /// </summary>
         public static void Show(string what)
         {
             Console.WriteLine(what);
@@ -98,24 +90,19 @@ namespace Phone
             BrowserUrl = null;
         }
 
-        public static void Ask(string title, string message, string[] buttons, Action<string> answered)
+        public static void Ask(AlertArguments question)
         {
-            alert_buttons = buttons;
-            alert_answered = answered;
-            Show("alert: " + title + ": " + message + " [" + string.Join("] [", buttons) + "]");
+            alert = question;
+            Show("alert: " + question.Title + ": " + question.Message + " [" + question.Accept + "] [" + question.Cancel + "]");
         }
 
-        /// <summary>
-        /// Answers the alert that is up with the text of one of its buttons.
-        /// </summary>
         public static bool Answer(string button)
         {
-            if (alert_buttons == null || !alert_buttons.Contains(button))
+            AlertArguments question = alert;
+            if (question == null || (button != question.Accept && button != question.Cancel))
                 return false;
-            Action<string> answered = alert_answered;
-            alert_buttons = null;
-            alert_answered = null;
-            answered(button);
+            alert = null;
+            question.SetResult(button == question.Accept);
             return true;
         }
     }

@@ -29,9 +29,9 @@ namespace Plugin.LocalNotification
         {
             public Task<bool> Show(NotificationRequest request)
             {
-                Handset.Show("notification [" + request.Android.ChannelId + "] " + request.Title + ": " + request.Description
-                    + " (icons " + request.Android.IconLargeName?.ResourceName + ", " + request.Android.IconSmallName?.ResourceName + "; priority " + request.Android.Priority
-                    + "; opens " + request.ReturningData + ")");
+                AndroidOptions android = request.Android;
+                Handset.Show("notification [" + android.ChannelId + ", " + android.Priority + ", " + android.IconLargeName.ResourceName + ", "
+                    + android.IconSmallName.ResourceName + "] " + request.Title + ": " + request.Description + " -> " + request.ReturningData);
                 return Task.FromResult(true);
             }
         }
