@@ -298,13 +298,25 @@ namespace obvorio
 
         private void LoginWithFacebook()
         {
+            OpenSocialNetworkSignIn("Facebook");
         }
 
         private void LoginWithApple()
         {
+            OpenSocialNetworkSignIn("Apple");
         }
         private void LoginWithGoogle()
         {
+            OpenSocialNetworkSignIn("Google");
+        }
+        // The panel's sign-in page opens in the phone's browser, as the OpenInBrowser branch does;
+        // the sign-in comes back through RenviRioAppUserMobileSync.
+        void OpenSocialNetworkSignIn(string social_network)
+        {
+            string url_requested = App.appURL + "/LoginWith" + social_network;
+            if (Device.RuntimePlatform == "Android")
+                url_requested += "?IsAndroidDevice=S";
+            Browser.OpenAsync(url_requested);
         }
         public async void ExecuteJavascript(string javascript_code)
         {
