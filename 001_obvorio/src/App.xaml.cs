@@ -61,7 +61,10 @@ namespace obvorio
 
                     if (!string.IsNullOrEmpty(userSessionID) && !string.IsNullOrEmpty(pushNotificationsToken))
                     {
-                        string response = await new CustomTools().Get($"{appURL}/SynchronizePushNotificationsToken?UserSessionID=" + userSessionID + "&PushNotificationsToken=" + pushNotificationsToken);
+                        // A failed request is tried again on the next pass; it does not end the loop.
+                        string response = null;
+                        try { response = await new CustomTools().Get($"{appURL}/SynchronizePushNotificationsToken?UserSessionID=" + userSessionID + "&PushNotificationsToken=" + pushNotificationsToken); }
+                        catch (Exception) { }
 
                         if (response == "true")
                         {

@@ -44,6 +44,11 @@ namespace Panel
             Task.Run(Serve);
         }
 
+        public void Stop()
+        {
+            listener.Stop();
+        }
+
         async Task Serve()
         {
             while (listener.IsListening)

@@ -126,7 +126,11 @@ namespace obvorio.Tests
             int mark = app.Mark();
             await app.Act("go " + app.Url + "/Login?User=bea");
             await app.WaitFor(mark, line => line.StartsWith("page loaded: " + app.Url + "/RenviRioAppUserMobileSync"));
+            // The panel is down for the first attempt, ten seconds after the token comes, and back for the next.
+            app.Panel.Stop();
             await app.Act("token");
+            await Task.Delay(12000);
+            app.Panel.Start();
             await app.Until(() => App.pushNotificationsToken != "" && app.Panel.Sessions.TryGetValue(App.userSessionID, out string token) && token == App.pushNotificationsToken, 30);
         }
 
