@@ -285,12 +285,12 @@ namespace obvorio
         {
             try
             {
-                // The ID is written to secure storage only when it changes. A null ID from a
-                // missing query key is still stored.
+                // The ID is written to secure storage only when it changes. A missing query key
+                // clears the stored ID.
                 if (App.userSessionID != session_id)
                 {
                     App.userSessionID = session_id;
-                    await SecureStorage.SetAsync("session_id", session_id);
+                    await SecureStorage.SetAsync("session_id", session_id ?? string.Empty);
                 }
             }
             catch (Exception) { }
