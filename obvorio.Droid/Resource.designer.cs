@@ -12,16 +12,6 @@ namespace obvorio.Droid
 		{
 			Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
-		
-		public partial class Style {
-			
-			static Style() {
-				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
-			}
-			
-			private Style() {
-			}
-		}
 	}
 }
 #pragma warning restore 1591
