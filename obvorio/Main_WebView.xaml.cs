@@ -27,7 +27,7 @@ namespace obvorio
         {
             try
             {
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     int height = DependencyService.Get<IStatusBar>().GetHeight();
                     my_BoxViewFixStatusBarColor.HeightRequest = height;
@@ -104,7 +104,7 @@ namespace obvorio
                         string url_requested = e.Url.Split(new string[] { "RequestUrl=" }, StringSplitOptions.None)[1];
                         // For social sign-in on Android, the flag is appended with "&", which
                         // assumes the requested URL already has a query string.
-                        if (Device.RuntimePlatform == "Android" && url_requested.ToLower().Contains("loginwith"))
+                        if (Device.RuntimePlatform == Device.Android && url_requested.ToLower().Contains("loginwith"))
                             url_requested += "&IsAndroidDevice=S";
                         Browser.OpenAsync(url_requested);
                     }
@@ -209,7 +209,7 @@ namespace obvorio
                         ShowMessageFailedNavigation();
                         return;
                     }
-                    else if (Device.RuntimePlatform == "Android" && first_time_load)
+                    else if (Device.RuntimePlatform == Device.Android && first_time_load)
                     {
                         ShowMessageFailedNavigation();
                         return;
@@ -314,7 +314,7 @@ namespace obvorio
         void OpenSocialNetworkSignIn(string social_network)
         {
             string url_requested = App.appURL + "/LoginWith" + social_network;
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
                 url_requested += "?IsAndroidDevice=S";
             Browser.OpenAsync(url_requested);
         }
