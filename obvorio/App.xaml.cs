@@ -91,7 +91,7 @@ namespace obvorio
             }
             catch (Exception ex)
             {
-                string erro = ex.Message;
+                string message = ex.Message;
             }
         }
 

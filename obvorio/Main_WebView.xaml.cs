@@ -47,7 +47,7 @@ namespace obvorio
                 await App.ConfigureUrlWhiteList();
 
                 try { App.userSessionID = await SecureStorage.GetAsync("session_id"); }
-                catch (Exception ex) { string a = ex.Message; }
+                catch (Exception ex) { string message = ex.Message; }
                 // Guarded so a retry does not overwrite a Source that was already assigned.
                 if (my_webview.Source == null)
                 {
@@ -326,7 +326,7 @@ namespace obvorio
             }
             catch (Exception e)
             {
-                string asd = e.Message;
+                string message = e.Message;
             }
         }
         private void Btn_Intentar_de_Nuevo_Clicked(object sender, EventArgs e)
