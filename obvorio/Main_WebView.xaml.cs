@@ -220,7 +220,7 @@ namespace obvorio
                     // The one-second wait lets the page render before the WebView fades in from
                     // its XAML opacity of 0.
                     await Task.Delay(1000);
-                    my_webview.FadeTo(1, 50, null);
+                    my_webview.FadeTo(1, 50);
                     // After the first successful load, failures no longer trigger the Android
                     // retry screen, and retry reloads the page instead of restarting the session.
                     first_time_load = false;
